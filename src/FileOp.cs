@@ -118,7 +118,7 @@ namespace SuperEncry
                 {
                     if (Directory.Exists(file))
                     {
-                        CopyDir(file, desPath + Path.GetFileName(file), out CurrentProgress, out TotalProgressLength);
+                        MoveDir(file, desPath + Path.GetFileName(file), out CurrentProgress, out TotalProgressLength);
                     }
                     else
                     {

@@ -38,5 +38,19 @@ namespace SuperEncry.Tests
             Assert.False(File.Exists(deleted));
             Assert.False(Directory.Exists(Path.Combine(Root, "gone")));
         }
+
+        [Fact]
+        public void MoveDirMovesFilesOfSubfoldersToo()
+        {
+            string a = MakeFile("src/a.txt", "a");
+            string b = MakeFile("src/sub/b.txt", "b");
+
+            FileOp.MoveDir(Path.Combine(Root, "src"), Path.Combine(Root, "dest"), out current, out total);
+
+            Assert.Equal("a", File.ReadAllText(Path.Combine(Root, "dest", "a.txt")));
+            Assert.Equal("b", File.ReadAllText(Path.Combine(Root, "dest", "sub", "b.txt")));
+            Assert.False(File.Exists(a));
+            Assert.False(File.Exists(b));
+        }
     }
 }
