@@ -188,6 +188,7 @@ namespace SuperEncry
             catch (System.Exception e)
             {
                 Console.WriteLine(e);
+                throw;
             }
         }
 
@@ -210,7 +211,7 @@ namespace SuperEncry
             while (File.Exists(appendStr))
             {
                 FileInfo fi = new FileInfo(appendStr);
-                appendStr = sOutputFilename.Replace(fi.Extension, "") + "(" + bts++ + ")" + fi.Extension;
+                appendStr = sOutputFilename.Substring(0, sOutputFilename.Length - fi.Extension.Length) + "(" + bts++ + ")" + fi.Extension;
             }
 
 
@@ -304,6 +305,7 @@ namespace SuperEncry
             catch (System.Exception e)
             {
                 Console.WriteLine(e);
+                throw;
             }
 
 
@@ -364,7 +366,7 @@ namespace SuperEncry
                 string[] heads = strhead.Split(':');
                 byte[] fileName = Convert.FromBase64String(heads[3]);
                 #endregion
-                string filstrfileNamename = System.Text.Encoding.GetEncoding("GB2312").GetString(fileName);
+                string filstrfileNamename = Path.GetFileName(System.Text.Encoding.GetEncoding("GB2312").GetString(fileName));
 
                 if (!sOutputFileFolder.EndsWith(@"\"))
                 {
@@ -384,7 +386,7 @@ namespace SuperEncry
                 while (File.Exists(appendStr))
                 {
                     FileInfo fi = new FileInfo(appendStr);
-                    appendStr = resultFileName.Replace(fi.Extension, "") + "(" + bts++ + ")" + fi.Extension;
+                    appendStr = resultFileName.Substring(0, resultFileName.Length - fi.Extension.Length) + "(" + bts++ + ")" + fi.Extension;
                 }
                 resultFileName = appendStr;
                 #endregion
@@ -421,6 +423,8 @@ namespace SuperEncry
                         }
                         catch
                         {
+                            fsDecryptedFile.Close();
+                            File.Delete(resultFileName);
                             return false;
                         }
                     }

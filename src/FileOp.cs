@@ -43,6 +43,7 @@ namespace SuperEncry
             }
             catch (System.Exception e)
             {
+                throw;
             }
         }
 
@@ -69,6 +70,7 @@ namespace SuperEncry
             }
             catch (System.Exception e)
             {
+                throw;
             }
         }
 
@@ -94,6 +96,7 @@ namespace SuperEncry
             }
             catch (System.Exception e)
             {
+                throw;
             }
         }
 
@@ -131,6 +134,7 @@ namespace SuperEncry
             }
             catch (System.Exception e)
             {
+                throw;
             }
         }
 
@@ -148,6 +152,7 @@ namespace SuperEncry
             }
             catch (System.Exception e)
             {
+                throw;
             }
         }
 
@@ -165,6 +170,7 @@ namespace SuperEncry
             }
             catch (System.Exception e)
             {
+                throw;
             }
         }
 

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
@@ -50,6 +52,20 @@ namespace SuperEncry.Tests
         }
 
         [Fact]
+        public void DecryptFile2WritesANameWithFolderPartsInsideTheOutputFolder()
+        {
+            byte[] encrypted = File.ReadAllBytes(EncryptedFile("note.txt", new byte[] { 1, 2, 3 }, "key"));
+            byte[] head = Encoding.ASCII.GetBytes("SuperBegin:1:0:" + Convert.ToBase64String(Encoding.ASCII.GetBytes(@"..\note.txt")) + ":SuperEncEnd:");
+            string renamed = Path.Combine(Root, "renamed.enc");
+            File.WriteAllBytes(renamed, Encry.intToByte(head.Length).Concat(head).Concat(encrypted.Skip(4 + Encry.bytesToInt(encrypted))).ToArray());
+            string outDir = Directory.CreateDirectory(Path.Combine(Root, "out")).FullName;
+            string resultFileName;
+
+            Assert.True(Encry.DecryptFile2(renamed, outDir, "key", out resultFileName, out max, out current));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(outDir, "note.txt")));
+        }
+
+        [Fact]
         public void PlainOrMissingFileIsNotRecognised()
         {
             bool isFolder;
@@ -87,13 +103,16 @@ namespace SuperEncry.Tests
         {
             MakeFile("folder/a.txt", "top");
             string existing = MakeFile("folder.enc", "keep");
+            string bare = MakeFile("folderenc", "keep");
 
             Encry.EncryptFolder(Path.Combine(Root, "folder"), existing, "key", out max, out current);
+            Encry.EncryptFolder(Path.Combine(Root, "folder"), bare, "key", out max, out current);
             Encry.EncryptFolder(Path.Combine(Root, "nothere"), Path.Combine(Root, "nothere.enc"), "key", out max, out current);
 
             Assert.Equal("keep", File.ReadAllText(existing));
             bool isFolder;
             Assert.True(Encry.CheckifSuperEncFileType(Path.Combine(Root, "folder(1).enc"), out isFolder));
+            Assert.True(Encry.CheckifSuperEncFileType(Path.Combine(Root, "folderenc(1)"), out isFolder));
             Assert.False(File.Exists(Path.Combine(Root, "nothere.enc")));
         }
     }

@@ -52,5 +52,16 @@ namespace SuperEncry.Tests
             Assert.False(File.Exists(a));
             Assert.False(File.Exists(b));
         }
+
+        [Fact]
+        public void CopyDirAndMoveDirTellTheCallerWhenTheyFail()
+        {
+            MakeFile("src/a.txt", "new");
+            MakeFile("dest/a.txt", "old");
+
+            Assert.ThrowsAny<IOException>(() => FileOp.CopyDir(Path.Combine(Root, "missing"), Path.Combine(Root, "copy"), out current, out total));
+            Assert.ThrowsAny<IOException>(() => FileOp.MoveDir(Path.Combine(Root, "src"), Path.Combine(Root, "dest"), out current, out total));
+            Assert.Equal("old", File.ReadAllText(Path.Combine(Root, "dest", "a.txt")));
+        }
     }
 }
