@@ -41,7 +41,7 @@ namespace SuperEncry
                     }
                 }
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw;
             }
@@ -68,7 +68,7 @@ namespace SuperEncry
                 CurrentProgress = 100;
                 TotalProgressLength = 100;
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw;
             }
@@ -94,7 +94,7 @@ namespace SuperEncry
                 CurrentProgress = 100;
                 TotalProgressLength = 100;
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw;
             }
@@ -132,7 +132,7 @@ namespace SuperEncry
                     }
                 }
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw;
             }
@@ -150,7 +150,7 @@ namespace SuperEncry
                 CurrentProgress = 100;
                 TotalProgressLength = 100;
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw;
             }
@@ -168,7 +168,7 @@ namespace SuperEncry
                 CurrentProgress = 100;
                 TotalProgressLength = 100;
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw;
             }
