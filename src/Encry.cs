@@ -366,7 +366,7 @@ namespace SuperEncry
                 string[] heads = strhead.Split(':');
                 byte[] fileName = Convert.FromBase64String(heads[3]);
                 #endregion
-                string filstrfileNamename = Path.GetFileName(System.Text.Encoding.GetEncoding("GB2312").GetString(fileName));
+                string originalFileName = Path.GetFileName(System.Text.Encoding.GetEncoding("GB2312").GetString(fileName));
 
                 if (!sOutputFileFolder.EndsWith(@"\"))
                 {
@@ -374,7 +374,7 @@ namespace SuperEncry
                 }
 
                 #region 确定输出文件名
-                resultFileName = sOutputFileFolder + filstrfileNamename;
+                resultFileName = sOutputFileFolder + originalFileName;
                 int bts = 1;
                 string ext = Path.GetExtension(resultFileName);
                 if (string.IsNullOrEmpty(ext))
