@@ -13,7 +13,7 @@ namespace SuperEncry
     /// </summary>
     public class Encry
     {
-        private static readonly string shead1 = "SuperBegin:1:0:";
+        private static readonly string sFileHeadStart = "SuperBegin:1:0:";
         public static byte[] intToByte(int i)
         {
             byte[] abyte0 = new byte[4];
@@ -34,7 +34,7 @@ namespace SuperEncry
         }
 
 
-        private static readonly string shead3 = "SuperBegin:1:1:";
+        private static readonly string sFolderHeadStart = "SuperBegin:1:1:";
 
         public static bool CheckifSuperEncFileType(string sInputFilename, out bool isFolder)
         {
@@ -132,7 +132,7 @@ namespace SuperEncry
                 string fileName = Convert.ToBase64String(System.Text.Encoding.GetEncoding("GB2312").GetBytes(fi.Name));
 
                 //文件名信息文件头
-                string heads = shead1 + fileName + shead2;
+                string heads = sFileHeadStart + fileName + sHeadEnd;
                 byte[] head = System.Text.Encoding.ASCII.GetBytes(heads);
                 byte[] headlength = intToByte(head.Length);
 
@@ -192,7 +192,7 @@ namespace SuperEncry
             }
         }
 
-        private static readonly string shead2 = ":SuperEncEnd:";
+        private static readonly string sHeadEnd = ":SuperEncEnd:";
         /// <summary>
         /// 文件夹加密.
         /// </summary>
@@ -264,7 +264,7 @@ namespace SuperEncry
                 string fileName = Convert.ToBase64String(System.Text.Encoding.GetEncoding("GB2312").GetBytes(fi.Name));
 
                 //文件名信息文件头
-                string heads = shead3 + fileName + shead2;
+                string heads = sFolderHeadStart + fileName + sHeadEnd;
                 byte[] head = System.Text.Encoding.ASCII.GetBytes(heads);
                 byte[] headlength = intToByte(head.Length);
 
