@@ -16,21 +16,21 @@ namespace SuperEncry
         private static readonly string sFileHeadStart = "SuperBegin:1:0:";
         public static byte[] intToByte(int i)
         {
-            byte[] abyte0 = new byte[4];
-            abyte0[0] = (byte)(0xff & i);
-            abyte0[1] = (byte)((0xff00 & i) >> 8);
-            abyte0[2] = (byte)((0xff0000 & i) >> 16);
-            abyte0[3] = (byte)((0xff000000 & i) >> 24);
-            return abyte0;
+            byte[] bytes = new byte[4];
+            bytes[0] = (byte)(0xff & i);
+            bytes[1] = (byte)((0xff00 & i) >> 8);
+            bytes[2] = (byte)((0xff0000 & i) >> 16);
+            bytes[3] = (byte)((0xff000000 & i) >> 24);
+            return bytes;
         }
 
         public static int bytesToInt(byte[] bytes)
         {
-            int addr = bytes[0] & 0xFF;
-            addr |= ((bytes[1] << 8) & 0xFF00);
-            addr |= ((bytes[2] << 16) & 0xFF0000);
-            addr = (int)(addr | ((bytes[3] << 24) & 0xFF000000));
-            return addr;
+            int value = bytes[0] & 0xFF;
+            value |= ((bytes[1] << 8) & 0xFF00);
+            value |= ((bytes[2] << 16) & 0xFF0000);
+            value = (int)(value | ((bytes[3] << 24) & 0xFF000000));
+            return value;
         }
 
 
