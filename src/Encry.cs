@@ -140,9 +140,9 @@ namespace SuperEncry
                 fsEncryptedFile.Write(head, 0, head.Length);
 
 
-                byte[] key2 = System.Text.Encoding.ASCII.GetBytes(pwd);
+                byte[] keyBytes = System.Text.Encoding.ASCII.GetBytes(pwd);
                 byte[] iv = System.Text.Encoding.ASCII.GetBytes(pwd);
-                CryptoStream encStream = new CryptoStream(fsEncryptedFile, objDesProvider.CreateEncryptor(key2, iv), CryptoStreamMode.Write);
+                CryptoStream encStream = new CryptoStream(fsEncryptedFile, objDesProvider.CreateEncryptor(keyBytes, iv), CryptoStreamMode.Write);
 
                 #region //Write the byte array into the output/encrypted file.
                 while (position < length)
@@ -206,12 +206,12 @@ namespace SuperEncry
             MaxProgressLength = 100;
             CurrentProgress = 1;
             #region 判断输出文件名是否存在
-            int bts = 1;
+            int copyNumber = 1;
             string appendStr = sOutputFilename;
             while (File.Exists(appendStr))
             {
                 FileInfo fi = new FileInfo(appendStr);
-                appendStr = sOutputFilename.Substring(0, sOutputFilename.Length - fi.Extension.Length) + "(" + bts++ + ")" + fi.Extension;
+                appendStr = sOutputFilename.Substring(0, sOutputFilename.Length - fi.Extension.Length) + "(" + copyNumber++ + ")" + fi.Extension;
             }
 
 
@@ -272,9 +272,9 @@ namespace SuperEncry
                 fsEncryptedFile.Write(head, 0, head.Length);
 
 
-                byte[] key2 = System.Text.Encoding.ASCII.GetBytes(pwd);
+                byte[] keyBytes = System.Text.Encoding.ASCII.GetBytes(pwd);
                 byte[] iv = System.Text.Encoding.ASCII.GetBytes(pwd);
-                CryptoStream encStream = new CryptoStream(fsEncryptedFile, objDesProvider.CreateEncryptor(key2, iv), CryptoStreamMode.Write);
+                CryptoStream encStream = new CryptoStream(fsEncryptedFile, objDesProvider.CreateEncryptor(keyBytes, iv), CryptoStreamMode.Write);
 
                 #region //Write the byte array into the output/encrypted file.
 
@@ -375,7 +375,7 @@ namespace SuperEncry
 
                 #region 确定输出文件名
                 resultFileName = sOutputFileFolder + originalFileName;
-                int bts = 1;
+                int copyNumber = 1;
                 string ext = Path.GetExtension(resultFileName);
                 if (string.IsNullOrEmpty(ext))
                 {
@@ -386,7 +386,7 @@ namespace SuperEncry
                 while (File.Exists(appendStr))
                 {
                     FileInfo fi = new FileInfo(appendStr);
-                    appendStr = resultFileName.Substring(0, resultFileName.Length - fi.Extension.Length) + "(" + bts++ + ")" + fi.Extension;
+                    appendStr = resultFileName.Substring(0, resultFileName.Length - fi.Extension.Length) + "(" + copyNumber++ + ")" + fi.Extension;
                 }
                 resultFileName = appendStr;
                 #endregion
