@@ -196,12 +196,12 @@ namespace SuperEncry
         /// <summary>
         /// 文件夹加密.
         /// </summary>
-        /// <param name="sInputFilename"></param>
+        /// <param name="sInputFolder"></param>
         /// <param name="sOutputFilename"></param>
         /// <param name="key"></param>
         /// <param name="MaxProgressLength"></param>
         /// <param name="CurrentProgress"></param>
-        public static void EncryptFolder(string sInputFilename, string sOutputFilename, string key, out long MaxProgressLength, out long CurrentProgress)
+        public static void EncryptFolder(string sInputFolder, string sOutputFilename, string key, out long MaxProgressLength, out long CurrentProgress)
         {
             MaxProgressLength = 100;
             CurrentProgress = 1;
@@ -222,7 +222,7 @@ namespace SuperEncry
 
             try
             {
-                bool bOk = SharpZipHelper.ZipFileMain(sInputFilename, tempFilename, "*.*", out MaxProgressLength, out CurrentProgress);
+                bool bOk = SharpZipHelper.ZipFileMain(sInputFolder, tempFilename, "*.*", out MaxProgressLength, out CurrentProgress);
 
                 if (!bOk)
                 {
@@ -260,7 +260,7 @@ namespace SuperEncry
                 }
 
                 //获取文件名
-                FileInfo fi = new FileInfo(sInputFilename);
+                FileInfo fi = new FileInfo(sInputFolder);
                 string fileName = Convert.ToBase64String(System.Text.Encoding.GetEncoding("GB2312").GetBytes(fi.Name));
 
                 //文件名信息文件头
